@@ -85,10 +85,7 @@ namespace BraraDor
                 pos = items[i].IndexOf(":");
                 if (pos < 0) continue;
                 string value = items[i].Substring(pos + 1);
-                // Dots become commas so parsing works under a culture using comma decimals; under
-                // a dot-decimal culture "1.5" turns into "1,5" and parses differently.
-                value = value.Replace(".", ",");
-                double.TryParse(value, out retVal);
+                double.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, out retVal);
                 break;
             }
             return retVal;
